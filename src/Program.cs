@@ -94,6 +94,9 @@ while ((line = Console.ReadLine()) != null)
     // output line.
     if (string.IsNullOrWhiteSpace(line)) continue;
 
+    // Declared before the try so an error reply carries the request's id; a line that does not
+    // parse leaves it null.
+    JsonNode? id = null;
     try
     {
         // Each request must fit on one line; a request split over several lines fails to parse and
@@ -102,15 +105,15 @@ while ((line = Console.ReadLine()) != null)
         // A literal JSON null parses to null and is dropped silently with no response.
         if (request == null) continue;
 
-        // A missing "method" gives null, which falls to the default arm and is answered with a
-        // null result, not a JSON-RPC error.
+        // A missing "method" gives null, which falls to the default arm and is answered with an
+        // error.
         var method = request["method"]?.ToString();
         // The id is echoed back unchanged as a JSON node, so numeric and string ids keep their
-        // type; notifications without an id still get a reply carrying a null id.
-        var id = request["id"];
+        // type; notifications without an id get no reply at all.
+        id = request["id"];
+        if (id == null) continue;
 
-        // Every arm yields an object or null; unknown methods return a successful response with
-        // null result rather than method-not-found.
+        // Every arm yields an object; unknown methods throw like unknown tools and resources.
         var result = method switch
         {
             "initialize" => new
@@ -123,7 +126,7 @@ while ((line = Console.ReadLine()) != null)
             "resources/list" => new { resources },
             "resources/read" => ReadResource(request["params"]?["uri"]?.ToString()),
             "tools/call" => CallTool(request["params"]?["name"]?.ToString(), request["params"]?["arguments"]),
-            _ => null
+            _ => throw new ArgumentException($"Unknown method: {method}")
         };
 
         // Stdout carries only protocol lines; diagnostics go to stderr so they never corrupt the
@@ -135,9 +138,7 @@ while ((line = Console.ReadLine()) != null)
         // Parse failures, unknown tools, unknown resources and missing classes or examples all end
         // here as internal error -32603.
         Console.Error.WriteLine($"Error: {ex.Message}");
-        // The id is not kept once an exception occurs, so the client cannot match this error to
-        // its request.
-        SendError(null, -32603, ex.Message);
+        SendError(id, -32603, ex.Message);
     }
 }
 
