@@ -113,7 +113,7 @@ while ((line = Console.ReadLine()) != null)
         id = request["id"];
         if (id == null) continue;
 
-        // Every arm yields an object; unknown methods throw like unknown tools and resources.
+        // Every arm yields an object; unknown methods throw, answered as method-not-found -32601.
         var result = method switch
         {
             "initialize" => new
@@ -126,7 +126,7 @@ while ((line = Console.ReadLine()) != null)
             "resources/list" => new { resources },
             "resources/read" => ReadResource(request["params"]?["uri"]?.ToString()),
             "tools/call" => CallTool(request["params"]?["name"]?.ToString(), request["params"]?["arguments"]),
-            _ => throw new ArgumentException($"Unknown method: {method}")
+            _ => throw new NotSupportedException($"Unknown method: {method}")
         };
 
         // Stdout carries only protocol lines; diagnostics go to stderr so they never corrupt the
@@ -136,9 +136,9 @@ while ((line = Console.ReadLine()) != null)
     catch (Exception ex)
     {
         // Parse failures, unknown tools, unknown resources and missing classes or examples all end
-        // here as internal error -32603.
+        // here as internal error -32603; only an unknown method is -32601.
         Console.Error.WriteLine($"Error: {ex.Message}");
-        SendError(id, -32603, ex.Message);
+        SendError(id, ex is NotSupportedException ? -32601 : -32603, ex.Message);
     }
 }
 

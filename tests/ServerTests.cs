@@ -195,7 +195,7 @@ public class ServerTests
             Request(4, "resources/read", new { uri = "torrelin-sdk://nope" }),
             Request(5, "server/discover"));
 
-        Assert.All(replies, r => Assert.Equal(-32603, r["error"]!["code"]!.GetValue<int>()));
+        Assert.All(replies.Take(4), r => Assert.Equal(-32603, r["error"]!["code"]!.GetValue<int>()));
         Assert.Equal(1, replies[0]["id"]!.GetValue<int>());
         Assert.Equal("two", replies[1]["id"]!.GetValue<string>());
         Assert.StartsWith("Class 'Nope' not found.", replies[0]["error"]!["message"]!.GetValue<string>());
@@ -203,6 +203,7 @@ public class ServerTests
         Assert.Equal("Unknown tool: no_such_tool", replies[2]["error"]!["message"]!.GetValue<string>());
         Assert.Equal("Unknown resource: torrelin-sdk://nope", replies[3]["error"]!["message"]!.GetValue<string>());
         Assert.Equal(5, replies[4]["id"]!.GetValue<int>());
+        Assert.Equal(-32601, replies[4]["error"]!["code"]!.GetValue<int>());
     }
 
     [Fact]
